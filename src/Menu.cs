@@ -7,15 +7,6 @@ using Microsoft.Xna.Framework.Input;
 
 namespace Xbox360Game2
 {
-    enum MenuType
-    {
-        MENU_TYPE_NORMAL,
-        MENU_TYPE_TEXT_UNSELECTABLE,
-        MENU_TYPE_VOLUME,
-        MENU_TYPE_ON_OFF,
-        MENU_TYPE_MULTI
-    }
-
     /// <summary>
     /// One row of a menu. The type decides which of the value fields is shown and changed by input:
     /// iVolume for volume, bState for on/off, multiItems with iCurrMultiItem for multi.

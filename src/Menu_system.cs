@@ -6,32 +6,6 @@ using Microsoft.Xna.Framework.GamerServices;
 
 namespace Xbox360Game2
 {
-    enum menu_IDs
-    {
-        menu_start,
-        menu_options,
-        menu_help,
-        menu_exit,
-        menu_back,
-        menu_yes,
-        menu_no,
-        menu_screen,
-        menu_music,
-        menu_SFX,
-        menu_vibration,
-        menu_resume,
-        menu_goto_title,
-        menu_pressStart,
-        menu_buy,
-        menu_num_players,
-        menu_ai_difficulty,
-        menu_score_limit,
-        menu_powerups_on_off,
-        menu_go,
-        menu_trial_message,
-        menu_ignore
-    }
-
     /// <summary>
     /// Holds every screen's menu and turns gamepad and keyboard edges into navigation. The
     /// selections are stored in Game1 and pushed into MainState on begin.
