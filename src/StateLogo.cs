@@ -1,3 +1,4 @@
+#pragma warning disable CS0436 // Video and VideoPlayer are the stand-ins in stubs/Video.cs
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
