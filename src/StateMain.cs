@@ -730,7 +730,7 @@ namespace Xbox360Game2
                         xStart += theBalls[i].fRadius * xNormal;
                         xEnd += theBalls[i].fRadius * xNormal;
 
-                        if (IntersectLines2D(xStart, xEnd, xPos, xProspectivePos, fT, xIntersectPt))
+                        if (IntersectLines2D(xStart, xEnd, xPos, xProspectivePos, ref fT, ref xIntersectPt))
                         {
                             if (fT < fMinT)
                             {
@@ -830,7 +830,7 @@ namespace Xbox360Game2
 
                             // The first edge crossed by that segment gives the push-out normal. If
                             // no edge is crossed, the shape is skipped for this ball.
-                            if (IntersectLines2D(xPt0, xPt1, xStartPt, xProspectivePos, fT, xIntersectPt))
+                            if (IntersectLines2D(xPt0, xPt1, xStartPt, xProspectivePos, ref fT, ref xIntersectPt))
                             {
                                 Vector2 xDirVec = xPt1 - xPt0;
                                 xNormal.X = -xDirVec.Y;
@@ -1170,7 +1170,7 @@ namespace Xbox360Game2
         /// parameter along A and ub the parameter along B. Both must lie in [0, 1] for the segments
         /// to meet. Bounding boxes reject pairs that cannot overlap.
         /// </summary>
-        private bool IntersectLines2D(Vector2 rStartA, Vector2 rEndA, Vector2 rStartB, Vector2 rEndB, float fT, Vector2 IntersectPt)
+        private bool IntersectLines2D(Vector2 rStartA, Vector2 rEndA, Vector2 rStartB, Vector2 rEndB, ref float fT, ref Vector2 IntersectPt)
         {
             Vector2 bBoxMin = new Vector2(System.Math.Min(rStartA.X, rEndA.X), System.Math.Min(rStartA.Y, rEndA.Y));
             Vector2 bBoxMax = new Vector2(System.Math.Max(rStartA.X, rEndA.X), System.Math.Max(rStartA.Y, rEndA.Y));
