@@ -237,7 +237,8 @@ namespace Xbox360Game2
                     handleSelection(ePlayer);
                     inputLastFrame = true;
                 }
-                else if (Game1.GetApp().GetPlayerOneSet() && !Game1.GetApp().GetPlayerTwoSet() && UserInputStart())
+                else if (Game1.GetApp().GetPlayerOneSet() && !Game1.GetApp().GetPlayerTwoSet() && UserInputStart()
+                    && m_eControllerUsed != Game1.GetApp().GetPlayerOneIndex())
                 {
                     Game1.GetApp().SetPlayerTwoIndex(m_eControllerUsed);
                 }

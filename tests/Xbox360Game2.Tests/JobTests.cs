@@ -151,9 +151,22 @@ namespace Xbox360Game2.Tests
         {
             using (Play play = new Play())
             {
-                play.ToMainMenu();
-                play.Choose(menu_IDs.menu_start);
-                play.Game.SetPlayerTwoIndex(PlayerIndex.Two);
+                play.ToTitle();
+                using (VirtualPad one = new VirtualPad())
+                using (VirtualPad two = new VirtualPad())
+                {
+                    play.PressStart(one);
+                    Assert.True(play.Game.GetPlayerOneSet());
+                    play.Choose(menu_IDs.menu_start);
+
+                    // Player one's own Start does not join them a second time.
+                    play.PressStart(one);
+                    Assert.False(play.Game.GetPlayerTwoSet());
+
+                    play.PressStart(two);
+                    Assert.True(play.Game.GetPlayerTwoSet());
+                    Assert.Equal(PlayerIndex.Two, play.Game.GetPlayerTwoIndex());
+                }
                 play.Press(Keys.Up, Keys.Right);
                 play.Choose(menu_IDs.menu_go);
                 Assert.True(play.Until(() => play.State == play.Fsm.MainState, 2));

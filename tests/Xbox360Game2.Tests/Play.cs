@@ -4,6 +4,7 @@ using System.Diagnostics;
 using System.IO;
 using System.IO.IsolatedStorage;
 using System.Reflection;
+using System.Runtime.InteropServices;
 using System.Xml.Serialization;
 using Microsoft.Xna.Framework.Audio;
 using Microsoft.Xna.Framework.GamerServices;
@@ -80,6 +81,15 @@ namespace Xbox360Game2.Tests
                 Hold();
                 Frame(2);
             }
+        }
+
+        /// <summary>Presses and releases the pad's Start button.</summary>
+        public void PressStart(VirtualPad pad)
+        {
+            pad.Start(true);
+            Frame(2);
+            pad.Start(false);
+            Frame(2);
         }
 
         /// <summary>Skips the logo and waits for the title, as a player pressing Escape.</summary>
@@ -192,6 +202,53 @@ namespace Xbox360Game2.Tests
             Hold();
             MediaPlayer.Stop();
             Game.Dispose();
+        }
+    }
+
+    /// <summary>
+    /// A game pad made with SDL's virtual joysticks and handed to MonoGame as if it had been
+    /// plugged in, so that a test can press its Start button. The first one made is
+    /// PlayerIndex.One, the next PlayerIndex.Two; dispose them in the reverse order.
+    /// </summary>
+    sealed class VirtualPad : IDisposable
+    {
+        const string Sdl = "libSDL2-2.0.so.0";
+        const int GameControllerType = 1, StartButton = 6;
+
+        [DllImport(Sdl)] static extern int SDL_JoystickAttachVirtual(int type, int naxes, int nbuttons, int nhats);
+        [DllImport(Sdl)] static extern int SDL_JoystickDetachVirtual(int deviceIndex);
+        [DllImport(Sdl)] static extern IntPtr SDL_JoystickOpen(int deviceIndex);
+        [DllImport(Sdl)] static extern void SDL_JoystickClose(IntPtr joystick);
+        [DllImport(Sdl)] static extern int SDL_JoystickInstanceID(IntPtr joystick);
+        [DllImport(Sdl)] static extern int SDL_JoystickSetVirtualButton(IntPtr joystick, int button, byte value);
+        [DllImport(Sdl)] static extern void SDL_JoystickUpdate();
+
+        readonly int m_iDevice;
+        readonly IntPtr m_Joystick;
+
+        public VirtualPad()
+        {
+            m_iDevice = SDL_JoystickAttachVirtual(GameControllerType, 6, 15, 0);
+            m_Joystick = SDL_JoystickOpen(m_iDevice);
+            CallGamePad("AddDevice", m_iDevice);
+        }
+
+        public void Start(bool bDown)
+        {
+            SDL_JoystickSetVirtualButton(m_Joystick, StartButton, (byte)(bDown ? 1 : 0));
+            SDL_JoystickUpdate();
+        }
+
+        public void Dispose()
+        {
+            CallGamePad("RemoveDevice", SDL_JoystickInstanceID(m_Joystick));
+            SDL_JoystickClose(m_Joystick);
+            SDL_JoystickDetachVirtual(m_iDevice);
+        }
+
+        static void CallGamePad(string method, int id)
+        {
+            typeof(GamePad).GetMethod(method, BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, new object[] { id });
         }
     }
 }
