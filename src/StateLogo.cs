@@ -30,6 +30,8 @@ namespace Xbox360Game2
         /// </summary>
         public override void shutdown()
         {
+            player.Dispose();
+
             Song song = Xbox360Game2.Game1.GetApp().Content.Load<Song>("Audio/theme");
             MediaPlayer.Play(song);
             MediaPlayer.IsRepeating = true;

@@ -574,11 +574,11 @@ namespace Xbox360Game2
                 m_aCollisionShapes[iNumShapes].xVel = xBatVel2;
                 iNumShapes++;
 
-                xBat.xPrevTL = xTopLeft;
-                xBat.xPrevTR = xTopRight;
-                xBat.xPrevBR = xBottomRight;
-                xBat.xPrevBL = xBottomLeft;
-                xBat.fPrevAngle = xBat.fAngle;
+                theBats[i].xPrevTL = xTopLeft;
+                theBats[i].xPrevTR = xTopRight;
+                theBats[i].xPrevBR = xBottomRight;
+                theBats[i].xPrevBL = xBottomLeft;
+                theBats[i].fPrevAngle = xBat.fAngle;
             }
 
             // The corners must be in one winding order before IsPointInside and the edge normals
@@ -1852,8 +1852,9 @@ namespace Xbox360Game2
         }
 
         /// <summary>
-        /// Start pauses only for a human bat with a connected pad. Space toggles pause from either
-        /// state. Both set the release wait so that one press does not toggle again on the next
+        /// Start pauses only for a human bat with a connected pad, and Space pauses too. This runs
+        /// only while unpaused: once paused, Space selects in the pause menu, whose resume row
+        /// unpauses. Both set the release wait so that one press does not act again on the next
         /// frame.
         /// </summary>
         private void CheckForPause()

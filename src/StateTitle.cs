@@ -304,6 +304,8 @@ namespace Xbox360Game2
         void ShutdownStarfield()
         {
             theStars = null;
+            m_aStarfieldRT[0].Dispose();
+            m_aStarfieldRT[1].Dispose();
         }
 
         public void RecreateMenu()

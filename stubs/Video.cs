@@ -15,7 +15,7 @@ namespace Microsoft.Xna.Framework.Media
         internal Texture2D Frame;
     }
 
-    public class VideoPlayer
+    public class VideoPlayer : IDisposable
     {
         private Video m_Video;
         private readonly Stopwatch m_Clock = new Stopwatch();
@@ -44,6 +44,12 @@ namespace Microsoft.Xna.Framework.Media
         public Texture2D GetTexture()
         {
             return m_Video.Frame;
+        }
+
+        public void Dispose()
+        {
+            Stop();
+            m_Video = null;
         }
     }
 
