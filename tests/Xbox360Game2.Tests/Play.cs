@@ -213,6 +213,8 @@ namespace Xbox360Game2.Tests
     sealed class VirtualPad : IDisposable
     {
         const string Sdl = "libSDL2-2.0.so.0";
+        // A virtual game controller with no button mask takes its buttons in SDL's order, where
+        // Start is the seventh.
         const int GameControllerType = 1, StartButton = 6;
 
         [DllImport(Sdl)] static extern int SDL_JoystickAttachVirtual(int type, int naxes, int nbuttons, int nhats);
