@@ -48,7 +48,7 @@ namespace Xbox360Game2
                 return;
             }
 
-            float fEllapsedTime = (float)gameTime.ElapsedGameTime.TotalSeconds;
+            float fElapsedTime = (float)gameTime.ElapsedGameTime.TotalSeconds;
 
             // The stored values are viewport fractions; they are scaled to pixels so the speed
             // below is in pixels per second.
@@ -67,8 +67,8 @@ namespace Xbox360Game2
             // frame at 60 frames a second.
             const float PixelsPerSecond = 30.0f;
 
-            v2CurrentPos += fEllapsedTime * v2PosChange * PixelsPerSecond;
-            v2CurrentDim += fEllapsedTime * v2DimChange * PixelsPerSecond;
+            v2CurrentPos += fElapsedTime * v2PosChange * PixelsPerSecond;
+            v2CurrentDim += fElapsedTime * v2DimChange * PixelsPerSecond;
 
             // Back to fractions so the stored setting does not depend on the current resolution.
             v2CurrentPos.X /= Game1.GetApp().GetGDM().GraphicsDevice.Viewport.Width;

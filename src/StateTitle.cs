@@ -28,7 +28,7 @@ namespace Xbox360Game2
         Menu_system m_theMenu;
         float m_fTimer;
         float m_fStarfieldRadius;
-        float m_fStarfieldRotaion;
+        float m_fStarfieldRotation;
         int m_iFPS;
         string m_szFPS;
 
@@ -96,7 +96,7 @@ namespace Xbox360Game2
             // size is doubled so the rotated field still covers the corners.
             Rectangle xRT2DDest = new Rectangle (iTVSafeWidth/2, iTVSafeHeight/2, 2*Game1.GetApp().GetGDM().GraphicsDevice.Viewport.Width, 2*Game1.GetApp().GetGDM().GraphicsDevice.Viewport.Height);
             Color xRT2DTint = new Color (1.0f, 1.0f, 1.0f, 1.0f);
-            Game1.GetApp().GetSpriteBatch().Draw(m_aStarfieldRT[m_iCurrRT], xRT2DDest, null, xRT2DTint, m_fStarfieldRotaion, v2RotCenter, SpriteEffects.None, 0.5f);
+            Game1.GetApp().GetSpriteBatch().Draw(m_aStarfieldRT[m_iCurrRT], xRT2DDest, null, xRT2DTint, m_fStarfieldRotation, v2RotCenter, SpriteEffects.None, 0.5f);
 
             // Swaps which target is written next frame and which one is read as the trail.
             m_iCurrRT = 1 - m_iCurrRT;
@@ -179,7 +179,7 @@ namespace Xbox360Game2
             int iWidth = m_iRTWidth;
             int iHeight = m_iRTHeight;
 
-            m_fStarfieldRotaion = 0.0f;
+            m_fStarfieldRotation = 0.0f;
 
             m_aStarfieldRT = new RenderTarget2D[2];
 
@@ -289,10 +289,10 @@ namespace Xbox360Game2
 
             Vector2 v2RotCenter = new Vector2(Game1.GetApp().GetGDM().GraphicsDevice.Viewport.Width/2, Game1.GetApp().GetGDM().GraphicsDevice.Viewport.Height/2);
             xRT2DDest = new Rectangle ((int)v2RotCenter.X, (int)v2RotCenter.Y, Game1.GetApp().GetGDM().GraphicsDevice.Viewport.Width, Game1.GetApp().GetGDM().GraphicsDevice.Viewport.Height);
-            float m_fStarfieldRotaion = 0.0f;
+            float fTrailRotation = 0.0f;
             // Reads the other target from last frame; a target cannot be read while it is being
             // written.
-            Game1.GetApp().GetSpriteBatch().Draw(m_aStarfieldRT[1 - m_iCurrRT], xRT2DDest, null, xRT2DTint, m_fStarfieldRotaion, v2RotCenter, SpriteEffects.None, 0.5f);
+            Game1.GetApp().GetSpriteBatch().Draw(m_aStarfieldRT[1 - m_iCurrRT], xRT2DDest, null, xRT2DTint, fTrailRotation, v2RotCenter, SpriteEffects.None, 0.5f);
 
             Game1.GetApp().GetSpriteBatch().End();
 
@@ -326,11 +326,11 @@ namespace Xbox360Game2
             if (Game1.GetApp().GetPlayerOneSet())
             {
                 // Null means no profile is signed in on that controller, shown as Guest.
-                SignedInGamer oSingedInGamer = Gamer.SignedInGamers[Game1.GetApp().GetPlayerOneIndex()];
+                SignedInGamer oSignedInGamer = Gamer.SignedInGamers[Game1.GetApp().GetPlayerOneIndex()];
                 sPlayerOneSignedInText += ": ";
 
-                if (null != oSingedInGamer)
-                    sPlayerOneSignedInText += oSingedInGamer.Gamertag;
+                if (null != oSignedInGamer)
+                    sPlayerOneSignedInText += oSignedInGamer.Gamertag;
                 else
                     sPlayerOneSignedInText += "Guest";
             }
@@ -378,11 +378,11 @@ namespace Xbox360Game2
 
                 if (Game1.GetApp().GetPlayerTwoSet())
                 {
-                    SignedInGamer oSingedInGamer = Gamer.SignedInGamers[Game1.GetApp().GetPlayerTwoIndex()];
+                    SignedInGamer oSignedInGamer = Gamer.SignedInGamers[Game1.GetApp().GetPlayerTwoIndex()];
                     sPlayerTwoSignedInText += ": ";
 
-                    if (null != oSingedInGamer)
-                        sPlayerTwoSignedInText += oSingedInGamer.Gamertag;
+                    if (null != oSignedInGamer)
+                        sPlayerTwoSignedInText += oSignedInGamer.Gamertag;
                     else
                         sPlayerTwoSignedInText += "Guest";
                 }
