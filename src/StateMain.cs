@@ -758,7 +758,7 @@ namespace Xbox360Game2
                     Vector2 xDirToTarget = xProspectivePos - xCenterOfPlay;
                     xDirToTarget.Normalize();
 
-                    Vector2 xTmp = xLineNml;
+                    Vector2 xUntiltedNml = xLineNml;
                     // The bounce normal is tilted a quarter of the way toward "away from the
                     // nearer bat's center". Balls hitting the top of a bat therefore go up and
                     // balls hitting the bottom go down, giving players control over the angle.
@@ -774,7 +774,7 @@ namespace Xbox360Game2
                     // along the untilted normal so it does not stay grazing the bat.
                     if (fDot <= 0.1f)
                     {
-                        theBalls[i].xVelocity += 0.5f * xTmp;
+                        theBalls[i].xVelocity += 0.5f * xUntiltedNml;
                         theBalls[i].xVelocity.Normalize();
                     }
 
@@ -1014,17 +1014,17 @@ namespace Xbox360Game2
                 xCenter += xDir;
 
                 int iXDim = (int)theBats[i].xDim.X;
-                float iYDim = theBats[i].xDim.Y;
+                float fYDim = theBats[i].xDim.Y;
 
                 if (theBats[i].m_ePowerUp == POWER_UP_TYPE.PWRUP_LONGER_BAT)
-                    iYDim *= 1.5f;
+                    fYDim *= 1.5f;
 
-                int iYDimInt = (int)iYDim;
+                int iYDim = (int)fYDim;
 
                 int iXPos = (int)xCenter.X;
                 int iYPos = (int)xCenter.Y;
 
-                Rectangle xTmpRect = new Rectangle(iXPos, iYPos, iXDim, iYDimInt);
+                Rectangle xTmpRect = new Rectangle(iXPos, iYPos, iXDim, iYDim);
                 Vector2 xOrgn;
                 xOrgn.X = m_BatTexture.Width / 2;
                 xOrgn.Y = m_BatTexture.Height / 2;
@@ -1172,12 +1172,12 @@ namespace Xbox360Game2
         /// </summary>
         private bool IntersectLines2D(Vector2 rStartA, Vector2 rEndA, Vector2 rStartB, Vector2 rEndB, ref float fT, ref Vector2 IntersectPt)
         {
-            Vector2 bBoxMin = new Vector2(System.Math.Min(rStartA.X, rEndA.X), System.Math.Min(rStartA.Y, rEndA.Y));
-            Vector2 bBoxMax = new Vector2(System.Math.Max(rStartA.X, rEndA.X), System.Math.Max(rStartA.Y, rEndA.Y));
-            Vector2 rBoxMin = new Vector2(System.Math.Min(rStartB.X, rEndB.X), System.Math.Min(rStartB.Y, rEndB.Y));
-            Vector2 rBoxMax = new Vector2(System.Math.Max(rStartB.X, rEndB.X), System.Math.Max(rStartB.Y, rEndB.Y));
+            Vector2 xMinA = new Vector2(System.Math.Min(rStartA.X, rEndA.X), System.Math.Min(rStartA.Y, rEndA.Y));
+            Vector2 xMaxA = new Vector2(System.Math.Max(rStartA.X, rEndA.X), System.Math.Max(rStartA.Y, rEndA.Y));
+            Vector2 xMinB = new Vector2(System.Math.Min(rStartB.X, rEndB.X), System.Math.Min(rStartB.Y, rEndB.Y));
+            Vector2 xMaxB = new Vector2(System.Math.Max(rStartB.X, rEndB.X), System.Math.Max(rStartB.Y, rEndB.Y));
 
-            if (bBoxMin.X > rBoxMax.X || bBoxMin.Y > rBoxMax.Y || bBoxMax.X < rBoxMin.X || bBoxMax.Y < rBoxMin.Y)
+            if (xMinA.X > xMaxB.X || xMinA.Y > xMaxB.Y || xMaxA.X < xMinB.X || xMaxA.Y < xMinB.Y)
                 return false;
 
             float flineastartX = rStartA.X;
@@ -1729,7 +1729,7 @@ namespace Xbox360Game2
                     bool bIsBall = m_bIsBallComingLeft;
                     Vector2 rClosestBall = m_ClosestBallLeft;
                     Vector2 vBallVel = m_ClosestBallVelLeft;
-                    float fYThreshold = theBats[i].xCenter.X;
+                    float fLineX = theBats[i].xCenter.X;
 
                     if (1 == i)
                     {
@@ -1738,12 +1738,12 @@ namespace Xbox360Game2
                         bIsBall = m_bIsBallComingRight;
                     }
 
-                    Vector2 vBallCrossPt = GetBallCrossPt(rClosestBall, vBallVel, fYThreshold, theBats[i].m_fCurrError);
+                    Vector2 vBallCrossPt = GetBallCrossPt(rClosestBall, vBallVel, fLineX, theBats[i].m_fCurrError);
 
                     // The bounce count is pulled out of X first, and then X is overwritten with
                     // the real line position.
                     int iBounces = (int)vBallCrossPt.X;
-                    vBallCrossPt.X = fYThreshold;
+                    vBallCrossPt.X = fLineX;
 
                     // An odd number of wall bounces reverses the vertical direction of travel at
                     // the bat, so the velocity used for aiming is mirrored to match.
@@ -1758,8 +1758,8 @@ namespace Xbox360Game2
                     {
                         // With the ball invisible, a random offset of up to a quarter of the
                         // screen height is added on each frame.
-                        float iBatHgt = Game1.GetApp().GetGDM().GraphicsDevice.Viewport.Height / 4.0f;
-                        float fR = -iBatHgt + (float)m_Rand.NextDouble() * (iBatHgt - (-iBatHgt));
+                        float fMaxOffset = Game1.GetApp().GetGDM().GraphicsDevice.Viewport.Height / 4.0f;
+                        float fR = -fMaxOffset + (float)m_Rand.NextDouble() * (fMaxOffset - (-fMaxOffset));
                         vBallCrossPt.Y += fR;
                     }
 
@@ -1781,7 +1781,7 @@ namespace Xbox360Game2
                     theBats[i].bFineCtrlAI = false;
 
 
-                    Vector2 xPowerUpPos = Vector2.Zero;
+                    Vector2 xAimPos = Vector2.Zero;
                     float fLastLerp = theBats[i].fRotLerpAI;
                     if (!bIsBall)
                     {
@@ -1790,35 +1790,35 @@ namespace Xbox360Game2
                     else if (m_PowerUps.Count > 0)
                     {
                         // When a pickup is on the field, the AI aims at the first one.
-                        xPowerUpPos = m_PowerUps[0].xPos;
-                        AiAimBatAt(i, xPowerUpPos, vBallVel);
+                        xAimPos = m_PowerUps[0].xPos;
+                        AiAimBatAt(i, xAimPos, vBallVel);
                     }
                     else
                     {
                         // Otherwise the AI aims for the screen edge away from the opponent. When
                         // the opponent is in the middle third, it alternates between top and
                         // bottom on each frame.
-                        Vector2 hVec = theBats[1 - i].xCenter;
+                        Vector2 xOpponentPos = theBats[1 - i].xCenter;
 
                         float fScreenHeight = Game1.GetApp().GetGDM().GraphicsDevice.Viewport.Height;
                         float fTopBottom = fScreenHeight / 3.0f;
 
-                        xPowerUpPos.X = hVec.X;
+                        xAimPos.X = xOpponentPos.X;
 
-                        if (hVec.Y < fTopBottom)
+                        if (xOpponentPos.Y < fTopBottom)
                         {
-                            xPowerUpPos.Y = fScreenHeight;
+                            xAimPos.Y = fScreenHeight;
                         }
-                        else if (hVec.Y > fScreenHeight - fTopBottom)
+                        else if (xOpponentPos.Y > fScreenHeight - fTopBottom)
                         {
-                            xPowerUpPos.Y = 0.0f;
+                            xAimPos.Y = 0.0f;
                         }
                         else
                         {
                             if (theBats[i].m_bChooseTop)
-                                xPowerUpPos.Y = 0.0f;
+                                xAimPos.Y = 0.0f;
                             else
-                                xPowerUpPos.Y = fScreenHeight;
+                                xAimPos.Y = fScreenHeight;
 
                             theBats[i].m_bChooseTop = !theBats[i].m_bChooseTop;
                         }
@@ -1831,10 +1831,10 @@ namespace Xbox360Game2
                             if (AI_DIFFICULTY.AI_EASY == m_eAiDifficulty)
                                 fErrorScalar = 0.9f;
 
-                            xPowerUpPos.Y += fErrorScalar * (theBats[1 - i].xCenter.Y - xPowerUpPos.Y);
+                            xAimPos.Y += fErrorScalar * (theBats[1 - i].xCenter.Y - xAimPos.Y);
                         }
 
-                        AiAimBatAt(i, xPowerUpPos, vBallVel);
+                        AiAimBatAt(i, xAimPos, vBallVel);
                     }
 
                     // Tilt changes are smoothed: a fifth of the step under impossiball and half

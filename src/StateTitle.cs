@@ -140,12 +140,12 @@ namespace Xbox360Game2
             if (Guide.IsTrialMode)
             {
                 {
-                    float iTVSafeWidth2 = Game1.GetApp().GetGDM().GraphicsDevice.Viewport.Width;
-                    float iTVSafeHeight2 = Game1.GetApp().GetGDM().GraphicsDevice.Viewport.Height;
+                    float fTVSafeWidth = Game1.GetApp().GetGDM().GraphicsDevice.Viewport.Width;
+                    float fTVSafeHeight = Game1.GetApp().GetGDM().GraphicsDevice.Viewport.Height;
 
                     string sText = "Trial Version";
                     Vector2 v2Dim = Game1.GetApp().GetGlobalFontScale() * Game1.GetApp().DDFont().MeasureString(sText);
-                    Vector2 v2TextPos = new Vector2(0.5f * iTVSafeWidth2 - 0.5f * v2Dim.X, 0.4f * iTVSafeHeight2);
+                    Vector2 v2TextPos = new Vector2(0.5f * fTVSafeWidth - 0.5f * v2Dim.X, 0.4f * fTVSafeHeight);
 
                     Game1.GetApp().GetSpriteBatch().DrawString(Game1.GetApp().DDFont(), sText, v2TextPos, Color.Black, 0.0f, Vector2.Zero, Game1.GetApp().GetGlobalFontScale(), SpriteEffects.None, 0.5f);
                 }
