@@ -42,7 +42,7 @@ namespace Xbox360Game2
 
             // The upper bound is exclusive, so types 0 to 5; the enum order must match the sprite
             // sheet columns.
-            eType = (POWER_UP_TYPE)xRandom.Next(0,6);
+            eType = (POWER_UP_TYPE)xRandom.Next(0,(int)POWER_UP_TYPE.PWRUP_MAX);
         }
 
         public virtual void render(Texture2D xTexture)

@@ -118,9 +118,9 @@ namespace Xbox360Game2
 
             m_PausePlayerActual = Game1.GetApp().GetPlayerOneIndex();
 
-            theBalls = new Ball[500];
+            theBalls = new Ball[Ball.MAX_BALLS];
             theBats = new Bat[2];
-            m_iNumBalls = 500;
+            m_iNumBalls = Ball.MAX_BALLS;
 
             m_aiPlayerScores[0] = 0;
             m_aiPlayerScores[1] = 0;
@@ -1132,7 +1132,7 @@ namespace Xbox360Game2
         {
             m_bIsServe = true;
 
-            for (int i = 0; i < 500; i++)
+            for (int i = 0; i < Ball.MAX_BALLS; i++)
             {
                 theBalls[i].xCenter.X = 0.5f * Game1.GetApp().GetGDM().GraphicsDevice.Viewport.Width;
                 theBalls[i].xCenter.Y = 0.5f * Game1.GetApp().GetGDM().GraphicsDevice.Viewport.Height;
@@ -1147,7 +1147,7 @@ namespace Xbox360Game2
                 theBalls[i].fBallSpeed = 0.4f * Game1.GetApp().GetGDM().GraphicsDevice.Viewport.Height;
                 theBalls[i].fTempBoost = 0.0f;
             }
-            m_iNumBalls = 500;
+            m_iNumBalls = Ball.MAX_BALLS;
 
             m_iInitX = 1 - m_iInitX;
 

@@ -91,7 +91,7 @@ namespace Xbox360Game2
 
             // Centre of the 1280x720 target, so the texture rotates about its middle and lands
             // centred at the destination point.
-            Vector2 v2RotCenter = new Vector2 (640, 360);
+            Vector2 v2RotCenter = new Vector2 (m_iRTWidth/2, m_iRTHeight/2);
             // Destination starts at the viewport centre because the origin is the texture centre;
             // size is doubled so the rotated field still covers the corners.
             Rectangle xRT2DDest = new Rectangle (iTVSafeWidth/2, iTVSafeHeight/2, 2*Game1.GetApp().GetGDM().GraphicsDevice.Viewport.Width, 2*Game1.GetApp().GetGDM().GraphicsDevice.Viewport.Height);
