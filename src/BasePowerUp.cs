@@ -35,7 +35,7 @@ namespace Xbox360Game2
             iX += xRandom.Next(-iMarginX,iMarginX);
             iY += xRandom.Next(-iMarginY,iMarginY);
 
-            xPos = new Vector2((float)iX,(float)iY);
+            xPos = new Vector2(iX,iY);
 
             // Size is 6% of screen height, e.g. 64 pixels at 1080.
             fDim = 0.06f * Xbox360Game2.Game1.GetApp().GetGDM().GraphicsDevice.Viewport.Height;

@@ -426,7 +426,7 @@ namespace Xbox360Game2
             {
                 return 0.5f;
             }
-            else if (GetApp().GetGDM().GraphicsDevice.Viewport.Height < 800)
+            else if (iHeight < 800)
             {
                 return 0.8f;
             }
@@ -461,8 +461,7 @@ namespace Xbox360Game2
         // for playing sounds
         public Cue GetCue(string szName)
         {
-            Cue Return = m_SoundBank.GetCue(szName);
-            return Return;
+            return m_SoundBank.GetCue(szName);
         }
 
         // for playing sounds

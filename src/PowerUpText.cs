@@ -73,7 +73,7 @@ namespace Xbox360Game2
             // position
             Vector2 fStrDim = fScale * Xbox360Game2.Game1.GetApp().DDFont().MeasureString(m_Text);
             // Centres the string on the power up by moving back half its scaled size.
-            Vector2 xCorner = (Vector2)(xPos - 0.5f*fStrDim);
+            Vector2 xCorner = xPos - 0.5f*fStrDim;
 
             float fAlpha = 1.0f - t;
             // stretch the alpha wave so it stays visible for longer

@@ -61,7 +61,8 @@ namespace Xbox360Game2
 
         List<BasePowerUp> m_PowerUps;
         List<PowerUpText> m_PowerUpText;
-        float m_fPowerUpDelayTimer;    public int m_iNumPlayers;
+        float m_fPowerUpDelayTimer;
+        public int m_iNumPlayers;
 
         Vector2 m_ClosestBallLeft;
         Vector2 m_ClosestBallRight;
@@ -563,15 +564,14 @@ namespace Xbox360Game2
                 m_aCollisionLines[iNumLines].xVel = xBatVel;
                 iNumLines++;
 
-                // The shape velocity is the bat's movement this frame in pixels, not pixels per
-                // second.
-                Vector2 xBatVel2 = theBats[i].xCenter - theBats[i].xPrevCenter;
                 AddPtToColShape(iNumShapes, 0, xTopLeft);
                 AddPtToColShape(iNumShapes, 1, xTopRight);
                 AddPtToColShape(iNumShapes, 2, xBottomRight);
                 AddPtToColShape(iNumShapes, 3, xBottomLeft);
                 m_aCollisionShapes[iNumShapes].Nml = Vector2.Zero;
-                m_aCollisionShapes[iNumShapes].xVel = xBatVel2;
+                // The shape velocity is the bat's movement this frame in pixels, not pixels per
+                // second.
+                m_aCollisionShapes[iNumShapes].xVel = xBatVel;
                 iNumShapes++;
 
                 theBats[i].xPrevTL = xTopLeft;
@@ -1180,25 +1180,15 @@ namespace Xbox360Game2
             if (xMinA.X > xMaxB.X || xMinA.Y > xMaxB.Y || xMaxA.X < xMinB.X || xMaxA.Y < xMinB.Y)
                 return false;
 
-            float flineastartX = rStartA.X;
-            float flineendX = rEndA.X;
-            float fheadlinestartX = rStartB.X;
-            float fheadlineendX = rEndB.X;
-
-            float flineastartY = rStartA.Y;
-            float flineendY = rEndA.Y;
-            float fheadlinestartY = rStartB.Y;
-            float fheadlineendY = rEndB.Y;
-
-            float denominator = (fheadlineendY - fheadlinestartY) * (flineendX - flineastartX) - (fheadlineendX - fheadlinestartX) * (flineendY - flineastartY);
+            float denominator = (rEndB.Y - rStartB.Y) * (rEndA.X - rStartA.X) - (rEndB.X - rStartB.X) * (rEndA.Y - rStartA.Y);
 
             // Parallel or nearly parallel segments are treated as not crossing, which avoids a
             // division by a value near zero.
             if (System.Math.Abs(denominator) < 0.00001f)
                 return false;
 
-            float ua = ((fheadlineendX - fheadlinestartX) * (flineastartY - fheadlinestartY) - (fheadlineendY - fheadlinestartY) * (flineastartX - fheadlinestartX)) / denominator;
-            float ub = ((flineendX - flineastartX) * (flineastartY - fheadlinestartY) - (flineendY - flineastartY) * (flineastartX - fheadlinestartX)) / denominator;
+            float ua = ((rEndB.X - rStartB.X) * (rStartA.Y - rStartB.Y) - (rEndB.Y - rStartB.Y) * (rStartA.X - rStartB.X)) / denominator;
+            float ub = ((rEndA.X - rStartA.X) * (rStartA.Y - rStartB.Y) - (rEndA.Y - rStartA.Y) * (rStartA.X - rStartB.X)) / denominator;
 
             fT = ub;
             IntersectPt = rStartA + ua * (rEndA - rStartA);
@@ -1524,7 +1514,7 @@ namespace Xbox360Game2
             if (m_aControllerState[iPlayer].IsConnected)
             {
                 GamePadTriggers xTriggers = m_aControllerState[iPlayer].Triggers;
-                if (xTriggers.Right >= 0.5f || m_aControllerState[iPlayer].Triggers.Left >= 0.5f)
+                if (xTriggers.Right >= 0.5f || xTriggers.Left >= 0.5f)
                 {
                     return true;
                 }
@@ -1549,7 +1539,7 @@ namespace Xbox360Game2
                 GamePadThumbSticks xThumbStick = m_aControllerState[iPlayer].ThumbSticks;
                 // Right stick X and Y are summed, so either axis tilts the bat. The sum can exceed
                 // 1 before it is scaled.
-                return xThumbStick.Right.X + m_aControllerState[iPlayer].ThumbSticks.Right.Y;
+                return xThumbStick.Right.X + xThumbStick.Right.Y;
             }
             if (m_NewKeyboardState.IsKeyDown(Keys.A))
             {
@@ -1657,11 +1647,7 @@ namespace Xbox360Game2
 
                         case AI_SERVE_STATE.AISS_TURN_BAT:
                             {
-                                bool bMoreBallsInTop = false;
-                                if (AreMoreBallsInTopHalf(i))
-                                {
-                                    bMoreBallsInTop = true;
-                                }
+                                bool bMoreBallsInTop = AreMoreBallsInTopHalf(i);
 
                                 if (bMoreBallsInTop)
                                 {

@@ -112,7 +112,7 @@ namespace Xbox360Game2
             // A or Space returns to the title; since WaitForKeyRelease ran first, the press must
             // be new.
             if (UserExit())
-                Game1.GetApp().GetFSM().setState((BaseGameState)Game1.GetApp().GetFSM().TitleState);        
+                Game1.GetApp().GetFSM().setState(Game1.GetApp().GetFSM().TitleState);        
         }
 
         public override void render(GameTime gameTime)

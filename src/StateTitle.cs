@@ -64,7 +64,7 @@ namespace Xbox360Game2
         public override void update(GameTime gameTime)
         {
             // Assumes nonzero elapsed time; zero would give infinity and a meaningless int cast.
-            m_iFPS = (int)((float)1.0f/(float)gameTime.ElapsedGameTime.TotalSeconds);
+            m_iFPS = (int)(1.0f/(float)gameTime.ElapsedGameTime.TotalSeconds);
             m_szFPS = "";
             m_szFPS += m_iFPS;
             m_szFPS += "fps"; 
@@ -129,7 +129,7 @@ namespace Xbox360Game2
                 Rectangle rect = new Rectangle(iXOffset, iYOffset, Game1.GetApp().GetGDM().GraphicsDevice.Viewport.Width, Game1.GetApp().GetGDM().GraphicsDevice.Viewport.Height);
                 Color Tint = Color.White;
                 // Alpha 254 instead of 255 keeps this draw visibly blended while looking opaque.
-                Tint.A = (byte)254;
+                Tint.A = 254;
                 Game1.GetApp().GetSpriteBatch().Draw(m_TitleTextureAlpha, rect, Tint);
             }
             Game1.GetApp().GetSpriteBatch().End();
@@ -139,16 +139,14 @@ namespace Xbox360Game2
 
             if (Guide.IsTrialMode)
             {
-                {
-                    float fTVSafeWidth = Game1.GetApp().GetGDM().GraphicsDevice.Viewport.Width;
-                    float fTVSafeHeight = Game1.GetApp().GetGDM().GraphicsDevice.Viewport.Height;
+                float fTVSafeWidth = Game1.GetApp().GetGDM().GraphicsDevice.Viewport.Width;
+                float fTVSafeHeight = Game1.GetApp().GetGDM().GraphicsDevice.Viewport.Height;
 
-                    string sText = "Trial Version";
-                    Vector2 v2Dim = Game1.GetApp().GetGlobalFontScale() * Game1.GetApp().DDFont().MeasureString(sText);
-                    Vector2 v2TextPos = new Vector2(0.5f * fTVSafeWidth - 0.5f * v2Dim.X, 0.4f * fTVSafeHeight);
+                string sText = "Trial Version";
+                Vector2 v2Dim = Game1.GetApp().GetGlobalFontScale() * Game1.GetApp().DDFont().MeasureString(sText);
+                Vector2 v2TextPos = new Vector2(0.5f * fTVSafeWidth - 0.5f * v2Dim.X, 0.4f * fTVSafeHeight);
 
-                    Game1.GetApp().GetSpriteBatch().DrawString(Game1.GetApp().DDFont(), sText, v2TextPos, Color.Black, 0.0f, Vector2.Zero, Game1.GetApp().GetGlobalFontScale(), SpriteEffects.None, 0.5f);
-                }
+                Game1.GetApp().GetSpriteBatch().DrawString(Game1.GetApp().DDFont(), sText, v2TextPos, Color.Black, 0.0f, Vector2.Zero, Game1.GetApp().GetGlobalFontScale(), SpriteEffects.None, 0.5f);
             }
 
             DrawPlayerInfo ();
@@ -192,11 +190,11 @@ namespace Xbox360Game2
 
             // Half diagonal of the target: sqrt(640*640 + 360*360), about 734 pixels, so stars
             // leave only once past every corner.
-            m_fStarfieldRadius = (float)Math.Sqrt ((double)(iHalfWidth*iHalfWidth + iHalfHeight*iHalfHeight));
+            m_fStarfieldRadius = (float)Math.Sqrt (iHalfWidth*iHalfWidth + iHalfHeight*iHalfHeight);
 
             theStars= new Star [Star.MAX_STARS];
 
-            Vector2 v2Center = new Vector2 ((float)iHalfWidth, (float)iHalfHeight);
+            Vector2 v2Center = new Vector2 (iHalfWidth, iHalfHeight);
 
             for (int i = 0; i < Star.MAX_STARS; i++)
             {
@@ -220,8 +218,8 @@ namespace Xbox360Game2
 
                 // Grey brightness 10 to 199, with R, G and B equal.
                 theStars[i].xCol.R = (byte)m_Rand.Next (10,200);
-                theStars[i].xCol.G = (byte)theStars[i].xCol.R;
-                theStars[i].xCol.B = (byte)theStars[i].xCol.R;
+                theStars[i].xCol.G = theStars[i].xCol.R;
+                theStars[i].xCol.B = theStars[i].xCol.R;
                 theStars[i].xCol.A = 255;
             }
         }
@@ -240,7 +238,7 @@ namespace Xbox360Game2
             int iWidth = m_iRTWidth;
             int iHeight = m_iRTHeight;
             float fRadSquared = m_fStarfieldRadius*m_fStarfieldRadius;
-            Vector2 v2CenterPoint = new Vector2((float)(iWidth/2), (float)(iHeight/2));
+            Vector2 v2CenterPoint = new Vector2(iWidth/2, iHeight/2);
 
             Game1.GetApp().GetSpriteBatch().Begin();
 
@@ -268,8 +266,8 @@ namespace Xbox360Game2
                     theStars[i].fSpeed = 100.0f + (float)m_Rand.NextDouble () * 400.0f;
 
                     theStars[i].xCol.R = (byte)m_Rand.Next(10,200);
-                    theStars[i].xCol.G = (byte)theStars[i].xCol.R;
-                    theStars[i].xCol.B = (byte)theStars[i].xCol.R;
+                    theStars[i].xCol.G = theStars[i].xCol.R;
+                    theStars[i].xCol.B = theStars[i].xCol.R;
                     theStars[i].xCol.A = 255;
                 }
 
@@ -368,7 +366,7 @@ namespace Xbox360Game2
             }
 
             v2Dim = fTextScale * Game1.GetApp().DDFont().MeasureString(sPlayerOneControllerText);
-            v2TextPos.Y += +0.03f * fTVSafeHeight;
+            v2TextPos.Y += 0.03f * fTVSafeHeight;
 
             Game1.GetApp().GetSpriteBatch().DrawString(Game1.GetApp().DDFont(), sPlayerOneControllerText, v2TextPos, Color.White, 0.0f, Vector2.Zero, fTextScale, SpriteEffects.None, 0.5f);
             
@@ -424,7 +422,7 @@ namespace Xbox360Game2
                 v2Dim = fTextScale * Game1.GetApp().DDFont().MeasureString(sPlayerTwoControllerText);
                 v2TextPos.X = 0.98f * fTVSafeWidth;
                 v2TextPos.X -= v2Dim.X;
-                v2TextPos.Y += +0.03f * fTVSafeHeight;
+                v2TextPos.Y += 0.03f * fTVSafeHeight;
 
                 Game1.GetApp().GetSpriteBatch().DrawString(Game1.GetApp().DDFont(), sPlayerTwoControllerText, v2TextPos, Color.White, 0.0f, Vector2.Zero, fTextScale, SpriteEffects.None, 0.5f);            
             }
