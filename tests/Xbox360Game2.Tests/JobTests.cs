@@ -134,15 +134,17 @@ namespace Xbox360Game2.Tests
                 play.BeginMatch();
                 List<BasePowerUp> pickups = play.Main<List<BasePowerUp>>("m_PowerUps");
                 List<PowerUpText> texts = play.Main<List<PowerUpText>>("m_PowerUpText");
-                Assert.True(play.Until(() => pickups.Count == 1, 12));
+                // A slow frame runs several updates, so a pickup may appear and be collected in one.
+                Assert.True(play.Until(() => pickups.Count == 1 || texts.Count > 0, 12));
+                Assert.True(play.Until(() => texts.Count > 0, 60));
 
-                BasePowerUp pickup = pickups[0];
-                Assert.True(play.Until(() => { if (pickups.Count > 0) pickup = pickups[0]; return texts.Count > 0; }, 60));
-
-                Assert.Equal(new PowerUpText(pickup).m_Text, texts[0].m_Text);
+                // The text names what the hitting bat now holds; a speed-up goes to the balls instead.
                 Bat[] bats = play.Main<Bat[]>("theBats");
-                Assert.True(pickup.eType == POWER_UP_TYPE.PWRUP_SPEED_UP
-                            || bats[0].m_ePowerUp == pickup.eType || bats[1].m_ePowerUp == pickup.eType);
+                BasePowerUp held = new BasePowerUp();
+                held.eType = POWER_UP_TYPE.PWRUP_MAX != bats[0].m_ePowerUp ? bats[0].m_ePowerUp : bats[1].m_ePowerUp;
+                if (POWER_UP_TYPE.PWRUP_MAX == held.eType)
+                    held.eType = POWER_UP_TYPE.PWRUP_SPEED_UP;
+                Assert.Equal(new PowerUpText(held).m_Text, texts[0].m_Text);
             }
         }
 
